@@ -54,6 +54,7 @@ namespace ImageSliderHost
         /// </summary>
         static void Upload(SPWeb web, string listName, string pictures)
         {
+            web.AllowUnsafeUpdates = true;
             SPList library = web.Lists[web.Lists.Add(listName, "", SPListTemplateType.PictureLibrary)];
             foreach (DirectoryInfo directory in new DirectoryInfo(pictures).GetDirectories())
             {

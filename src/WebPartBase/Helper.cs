@@ -26,6 +26,9 @@ namespace WebPartBase
             {
                 using (SPWeb web = site.OpenWeb(SPContext.Current.Web.ID))
                 {
+                    // The page request may be a GET, on which SharePoint refuses changes unless they
+                    // are allowed on the web.
+                    web.AllowUnsafeUpdates = true;
 
                     SPList log = web.Lists.TryGetList("Logs");
                     if (log == null)
@@ -88,7 +91,6 @@ namespace WebPartBase
             try
             {
                 //check if it exist first
-                using (web)
                 {
                     foreach (SPList item in web.Lists)
                     {

@@ -8,6 +8,7 @@ using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Web;
 using System.Xml.Linq;
 
 namespace Microsoft.SharePoint
@@ -60,7 +61,7 @@ namespace Microsoft.SharePoint
         public static SPSite Register(string url)
         {
             SPSite site = new SPSite { Url = url.TrimEnd('/'), ID = Guid.NewGuid() };
-            site.rootWeb = new SPWeb(site.Url, Guid.NewGuid(), new SPListCollection());
+            site.rootWeb = new SPWeb(site.Url, Guid.NewGuid(), new List<SPList>());
             registered.RemoveAll(s => s.Url.Equals(site.Url, StringComparison.OrdinalIgnoreCase));
             registered.Add(site);
             return new SPSite(site);
@@ -71,7 +72,7 @@ namespace Microsoft.SharePoint
 
         public SPWeb OpenWeb()
         {
-            return new SPWeb(rootWeb.Url, rootWeb.ID, rootWeb.Lists);
+            return new SPWeb(rootWeb.Url, rootWeb.ID, rootWeb.Lists.lists);
         }
 
         public SPWeb OpenWeb(Guid id)
@@ -86,27 +87,62 @@ namespace Microsoft.SharePoint
 
     public class SPWeb : IDisposable
     {
-        internal SPWeb(string url, Guid id, SPListCollection lists)
+        readonly SPListCollection lists;
+        bool disposed;
+
+        internal SPWeb(string url, Guid id, List<SPList> lists)
         {
             Url = url;
             ID = id;
-            Lists = lists;
+            this.lists = new SPListCollection(this, lists);
         }
 
         public string Url { get; private set; }
         public Guid ID { get; private set; }
-        public SPListCollection Lists { get; private set; }
+        public bool AllowUnsafeUpdates { get; set; }
 
-        public void Dispose() { }
+        public SPListCollection Lists
+        {
+            get { return disposed ? throw new ObjectDisposedException("SPWeb") : lists; }
+        }
+
+        /// <summary>
+        /// As in SharePoint, a change made during a GET request is refused unless AllowUnsafeUpdates
+        /// is set on the web that makes it.
+        /// </summary>
+        internal void CheckUpdate()
+        {
+            if (!AllowUnsafeUpdates && HttpContext.Current != null && HttpContext.Current.Request.HttpMethod == "GET")
+                throw new SPException("Changes during a GET request need AllowUnsafeUpdates on the web.");
+        }
+
+        public void Dispose() { disposed = true; }
     }
 
     public class SPListCollection : IEnumerable<SPList>
     {
-        readonly List<SPList> lists = new List<SPList>();
+        readonly SPWeb web;
+        internal readonly List<SPList> lists;
+
+        internal SPListCollection(SPWeb web, List<SPList> lists)
+        {
+            this.web = web;
+            this.lists = lists;
+        }
+
+        /// <summary>
+        /// A list found through a web makes its changes through that web.
+        /// </summary>
+        SPList Bind(SPList list)
+        {
+            if (list != null)
+                list.Web = web;
+            return list;
+        }
 
         public SPList TryGetList(string title)
         {
-            return lists.FirstOrDefault(l => string.Equals(l.Title, title, StringComparison.OrdinalIgnoreCase));
+            return Bind(lists.FirstOrDefault(l => string.Equals(l.Title, title, StringComparison.OrdinalIgnoreCase)));
         }
 
         public SPList this[string title]
@@ -116,7 +152,7 @@ namespace Microsoft.SharePoint
 
         public SPList this[Guid id]
         {
-            get { return lists.FirstOrDefault(l => l.ID == id) ?? throw new ArgumentException("No list has the ID " + id + "."); }
+            get { return Bind(lists.FirstOrDefault(l => l.ID == id)) ?? throw new ArgumentException("No list has the ID " + id + "."); }
         }
 
         /// <summary>
@@ -124,6 +160,7 @@ namespace Microsoft.SharePoint
         /// </summary>
         public Guid Add(string title, string description, SPListTemplateType templateType)
         {
+            web.CheckUpdate();
             if (lists.Any(l => string.Equals(l.RootFolder.Url, title, StringComparison.OrdinalIgnoreCase)))
                 throw new SPException("A list with the URL name '" + title + "' already exists.");
             SPList list = new SPList(title, templateType);
@@ -139,6 +176,7 @@ namespace Microsoft.SharePoint
     public class SPList
     {
         internal readonly List<SPListItem> all = new List<SPListItem>();
+        internal SPWeb Web;
 
         internal SPList(string title, SPListTemplateType template)
         {
@@ -253,6 +291,7 @@ namespace Microsoft.SharePoint
         /// </summary>
         public void Update()
         {
+            list.Web.CheckUpdate();
             if (list.all.Contains(this))
                 return;
             if (this["Created"] == null)

@@ -38,6 +38,7 @@ namespace ImageSlider.Tests
         public void GalleryShowsTheNewestFolderSizedByTheProperties()
         {
             SPWeb web = Start();
+            web.AllowUnsafeUpdates = true;
             SPList library = web.Lists[web.Lists.Add("Pics", "", SPListTemplateType.PictureLibrary)];
             AddFolder(library, "new", new DateTime(2024, 5, 1), "b.jpg", "a.jpg");
             AddFolder(library, "old", new DateTime(2023, 5, 1), "old.jpg");
@@ -76,6 +77,7 @@ namespace ImageSlider.Tests
         public void FailureShowsTheMessageAndLogsEachToTheLogsList()
         {
             SPWeb web = Start();
+            web.AllowUnsafeUpdates = true;
             web.Lists[web.Lists.Add("Pics", "", SPListTemplateType.PictureLibrary)].Title = "Renamed";
 
             Assert.Contains("<span>" + Failure + "</span>", RenderWebPart("Pics"));
@@ -95,6 +97,7 @@ namespace ImageSlider.Tests
         public void CreateListAddsAGenericListOnce()
         {
             SPWeb web = Start();
+            web.AllowUnsafeUpdates = true;
             Helper.createList(web, "Tasks");
             Helper.createList(web, "Tasks");
             SPList list = Assert.Single(web.Lists, l => l.Title == "Tasks");

@@ -158,6 +158,7 @@ namespace ImageSlider.ImageSlider
                                 // A missing library is created as a picture library, and the user
                                 // is asked to upload images; nothing is shown in the gallery on
                                 // this request.
+                                web.AllowUnsafeUpdates = true;
                                 web.Lists.Add(ListName.ToString(), "List to Upload images", SPListTemplateType.PictureLibrary);
                                 PicList = web.Lists[ListName.ToString()];
                                 UserFriendly(PicList + " was created since it was not available please upload images into the pic library");
