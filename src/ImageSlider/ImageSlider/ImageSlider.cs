@@ -251,6 +251,7 @@ namespace ImageSlider.ImageSlider
             catch (Exception ex)
             {
                 UserFriendly("Exception occured during loading of images, Please contact Admin");
+                Controls[Controls.Count - 1].RenderControl(writer);
                 WebPartBase.Helper.LogtoList("Exception occured during loading of images, Please contact Admin", WebPartBase.Helper.LogSeverity.Error, ex.StackTrace, ex.Message);
             }
 
