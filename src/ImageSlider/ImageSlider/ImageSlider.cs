@@ -24,14 +24,14 @@ namespace ImageSlider.ImageSlider
             get { return _listname; }
             set { _listname = value; }
         }
-        int _imageheight;
+        int _panelheight;
 
         [WebBrowsable(true)]
         [Personalizable(PersonalizationScope.Shared)]
         public int PanelHeight
         {
-            get { return _imageheight; }
-            set { _imageheight = value; }
+            get { return _panelheight; }
+            set { _panelheight = value; }
         }
 
         int _panelwidth;
@@ -122,9 +122,9 @@ namespace ImageSlider.ImageSlider
 
                                         }
 
-                                        HtmlGenericControl HTmlControl = new HtmlGenericControl(Constants.HTMLControlValue);
-                                        HTmlControl.Attributes.Add(Constants.HTMLControlClassName, Constants.HTMLControlClassValue);
-                                        Panel.Controls.Add(HTmlControl);
+                                        HtmlGenericControl FilmstripControl = new HtmlGenericControl(Constants.HTMLControlValue);
+                                        FilmstripControl.Attributes.Add(Constants.HTMLControlClassName, Constants.HTMLControlClassValue);
+                                        Panel.Controls.Add(FilmstripControl);
                                         // A second pass over the same files builds the filmstrip
                                         // list, so the panels and the thumbnails stay in the same
                                         // order and count.
@@ -132,11 +132,11 @@ namespace ImageSlider.ImageSlider
                                         {
                                             HtmlGenericControl listItemControl = new HtmlGenericControl(Constants.HTMLImageControlValue);
 
-                                            Image PanelImage = new Image();
-                                            PanelImage.ImageUrl = Url + "/" + file.Url.ToString();
+                                            Image ThumbnailImage = new Image();
+                                            ThumbnailImage.ImageUrl = Url + "/" + file.Url.ToString();
 
-                                            listItemControl.Controls.Add(PanelImage);
-                                            HTmlControl.Controls.Add(listItemControl);
+                                            listItemControl.Controls.Add(ThumbnailImage);
+                                            FilmstripControl.Controls.Add(listItemControl);
                                         }
 
 
