@@ -67,11 +67,11 @@ namespace ImageSlider.ImageSlider
                     {
                         if (!string.IsNullOrEmpty(ListName))
                         {
-                            SPList PicList = web.Lists.TryGetList(ListName.ToString());
+                            SPList PicList = web.Lists.TryGetList(ListName);
                             if (PicList != null)
                             {
                                 SPList MyPicLib = web.Lists[PicList.ToString()];
-                                string Url = web.Url.ToString();
+                                string Url = web.Url;
 
 
                                 // Counts folders in the library; when there are none, the query
@@ -102,7 +102,7 @@ namespace ImageSlider.ImageSlider
                                             // Image URLs are the web URL joined to the file's
                                             // web-relative URL, so the same string serves both the
                                             // panel and the filmstrip.
-                                            image.ImageUrl = Url + "/" + file.Url.ToString();
+                                            image.ImageUrl = Url + "/" + file.Url;
 
                                             PanelInPanel.Controls.Add(image);
 
@@ -133,7 +133,7 @@ namespace ImageSlider.ImageSlider
                                             HtmlGenericControl listItemControl = new HtmlGenericControl(Constants.HTMLImageControlValue);
 
                                             Image ThumbnailImage = new Image();
-                                            ThumbnailImage.ImageUrl = Url + "/" + file.Url.ToString();
+                                            ThumbnailImage.ImageUrl = Url + "/" + file.Url;
 
                                             listItemControl.Controls.Add(ThumbnailImage);
                                             FilmstripControl.Controls.Add(listItemControl);
@@ -159,8 +159,8 @@ namespace ImageSlider.ImageSlider
                                 // is asked to upload images; nothing is shown in the gallery on
                                 // this request.
                                 web.AllowUnsafeUpdates = true;
-                                web.Lists.Add(ListName.ToString(), "List to Upload images", SPListTemplateType.PictureLibrary);
-                                PicList = web.Lists[ListName.ToString()];
+                                web.Lists.Add(ListName, "List to Upload images", SPListTemplateType.PictureLibrary);
+                                PicList = web.Lists[ListName];
                                 UserFriendly(PicList + " was created since it was not available please upload images into the pic library");
                             }
                         }
