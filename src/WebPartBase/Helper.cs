@@ -91,13 +91,11 @@ namespace WebPartBase
             try
             {
                 //check if it exist first
+                foreach (SPList item in web.Lists)
                 {
-                    foreach (SPList item in web.Lists)
+                    if (item.Title == listName)
                     {
-                        if (item.Title == listName)
-                        {
-                            return;
-                        }
+                        return;
                     }
                 }
                 //if not exit create the list
