@@ -35,7 +35,7 @@ namespace WebPartBase
                     {
                         web.Lists.Add("Logs", "List to log exceptions", SPListTemplateType.GenericList);
                         SPList spList = web.Lists["Logs"];
-                        SPFieldText sf = (SPFieldText)spList.Fields.CreateNewField(SPFieldType.Text.ToString(), " Title ");
+                        spList.Fields.CreateNewField(SPFieldType.Text.ToString(), " Title ");
                         // Severity is a choice field whose choices match the LogSeverity names, so
                         // severity.ToString() is always one of the allowed values.
                         spList.Fields.Add("Severity", SPFieldType.Choice, false);
@@ -65,15 +65,15 @@ namespace WebPartBase
 
                     else
                     {
-                        SPListItem i = log.Items.Add();
-                        i["Title"] = title;
-                        i["Severity"] = severity.ToString();
-                        i["Description"] = description;
-                        i["Message"] = message;
+                        SPListItem item = log.Items.Add();
+                        item["Title"] = title;
+                        item["Severity"] = severity.ToString();
+                        item["Description"] = description;
+                        item["Message"] = message;
                         SPFieldUrlValue url = new SPFieldUrlValue();
                         url.Url = HttpContext.Current.Request.Url.ToString();
-                        i["URL"] = url;
-                        i.Update();
+                        item["URL"] = url;
+                        item.Update();
                         log.Update();
                     }
                 }

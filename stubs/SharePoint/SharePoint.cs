@@ -407,15 +407,11 @@ namespace Microsoft.SharePoint
     {
         internal static SPField Create(SPFieldType type)
         {
-            if (type == SPFieldType.Text)
-                return new SPFieldText();
             return type == SPFieldType.Choice ? new SPFieldChoice() : new SPField();
         }
 
         public void Update() { }
     }
-
-    public class SPFieldText : SPField { }
 
     public class SPFieldChoice : SPField
     {
